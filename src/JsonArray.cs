@@ -32,11 +32,12 @@ namespace Belvetra.LinqJsonStar
         public override void Remove(int index)
         {
             this.EnumerableObj.RemoveAt(index);
+            // Elements that shift down are named by their new index, as Parse names them.
+            for (int i = index; i < this.EnumerableObj.Count; i++) this.EnumerableObj[i].Name = i.ToString();
         }
         public override void Remove(string name)
         {
-            // Removing shifts later elements down while their Name keeps the old index.
-            this.EnumerableObj.RemoveAt(int.Parse(name));
+            this.Remove(int.Parse(name));
         }
         #endregion
     }

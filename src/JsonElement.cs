@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -114,9 +115,7 @@ namespace Belvetra.LinqJsonStar
                         tmp.Append((char)source.Read());
                     }
                     numStr = tmp.ToString();
-                    // double.Parse uses the current culture, so where the decimal separator is a
-                    // comma "1.5" can fail or give a different value.
-                    return new JsonValue { ElementType = JsonElementTypes.Number, Value = double.Parse(numStr), RawJson = numStr };
+                    return new JsonValue { ElementType = JsonElementTypes.Number, Value = double.Parse(numStr, CultureInfo.InvariantCulture), RawJson = numStr };
                 #endregion
                 #region case 'n'
                 case 'n':
@@ -150,14 +149,17 @@ namespace Belvetra.LinqJsonStar
                 #region case '{'
                 case '{':
                     obj = new JsonObject();
-                    // An empty object "{}" is not accepted: the loop always parses a key first,
-                    // and '}' there raises FormatException.
+                    // An empty object "{}" returns here, before the loop parses a key.
+                    while (char.IsWhiteSpace((char)source.Peek())) source.Read();
+                    if (source.Peek() == '}')
+                    {
+                        source.Read();
+                        return obj;
+                    }
                     do
                     {
-                        // The key is parsed as any value and converted through dynamic; a
-                        // non-string key such as a number fails at runtime with a binder error,
-                        // not a FormatException.
-                        key = (dynamic)ParsePart(source).ToObject();
+                        // The key is parsed as any value; a key that is not a string is rejected.
+                        key = ParsePart(source).ToObject() as string ?? throw new FormatException(Resources.err_NotJson);
                         do
                         {
                             code = source.Read();
@@ -185,8 +187,13 @@ namespace Belvetra.LinqJsonStar
                 case '[':
                     i = 0;
                     arr = new JsonArray();
-                    // Likewise "[]" fails, because an element is always parsed before ']' is
-                    // looked for.
+                    // Likewise an empty array "[]" returns before an element is parsed.
+                    while (char.IsWhiteSpace((char)source.Peek())) source.Read();
+                    if (source.Peek() == ']')
+                    {
+                        source.Read();
+                        return arr;
+                    }
                     do
                     {
                         item = ParsePart(source);
@@ -269,9 +276,9 @@ namespace Belvetra.LinqJsonStar
                 case TypeCode.Single:
                 case TypeCode.Double:
                 case TypeCode.Decimal:
-                    // Numbers go through their string form, so culture also applies here, and a
-                    // decimal or UInt64 beyond double precision loses digits.
-                    return new JsonValue { ElementType = JsonElementTypes.Number, Value = double.Parse(source.ToString()), RawJson = source.ToString() };
+                    // Numbers go through their invariant string form, so a decimal or UInt64 beyond
+                    // double precision loses digits.
+                    return new JsonValue { ElementType = JsonElementTypes.Number, Value = double.Parse(Convert.ToString(source, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture), RawJson = Convert.ToString(source, CultureInfo.InvariantCulture) };
                 case TypeCode.Boolean:
                     // bool.ToString gives "True" or "False", so it is lowercased to match JSON.
                     return new JsonValue { ElementType = JsonElementTypes.Boolean, Value = source, RawJson = source.ToString().ToLower() };
