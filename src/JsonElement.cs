@@ -278,7 +278,8 @@ namespace Belvetra.LinqJsonStar
                 case TypeCode.Decimal:
                     // Numbers go through their invariant string form, so a decimal or UInt64 beyond
                     // double precision loses digits.
-                    return new JsonValue { ElementType = JsonElementTypes.Number, Value = double.Parse(Convert.ToString(source, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture), RawJson = Convert.ToString(source, CultureInfo.InvariantCulture) };
+                    var numText = Convert.ToString(source, CultureInfo.InvariantCulture);
+                    return new JsonValue { ElementType = JsonElementTypes.Number, Value = double.Parse(numText, CultureInfo.InvariantCulture), RawJson = numText };
                 case TypeCode.Boolean:
                     // bool.ToString gives "True" or "False", so it is lowercased to match JSON.
                     return new JsonValue { ElementType = JsonElementTypes.Boolean, Value = source, RawJson = source.ToString().ToLower() };
