@@ -12,10 +12,10 @@ namespace Belvetra.LinqJsonStar
         {
             get
             {
-                // Reads a non-public field of TextReader by reflection, so it throws when no field
-                // of that name exists on the running framework.
-                return (int)typeof(TextReader)
-                    .InvokeMember("_pos", BindingFlags.NonPublic | BindingFlags.GetField, null, this, null);
+                // Reads the base reader's non-public position field by reflection, so it throws when
+                // that reader has no field of that name.
+                return (int)this._base.GetType()
+                    .InvokeMember("_pos", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.GetField, null, this._base, null);
             }
         }
         public int LineNumber { get; private set; }

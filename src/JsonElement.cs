@@ -254,6 +254,9 @@ namespace Belvetra.LinqJsonStar
         /// <returns>JsonElement</returns>
         public static JsonElement FromObject(object source)
         {
+            // An object graph that refers back to itself recurses here, so this throws
+            // InsufficientExecutionStackException instead of overflowing the stack.
+            RuntimeHelpers.EnsureSufficientExecutionStack();
             // null maps to TypeCode.Empty so it falls into the null case without calling GetType
             // on null.
             switch (source == null ? TypeCode.Empty : Type.GetTypeCode(source.GetType()))
@@ -316,7 +319,6 @@ namespace Belvetra.LinqJsonStar
                     jobj.EnumerableObj = source.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public)
                         .Where(pi => pi.CanRead && !pi.GetIndexParameters().Any()).Select(pi =>
                         {
-                            // An object that refers back to itself recurses without end.
                             var tmpJson = FromObject(pi.GetValue(source, null));
                             tmpJson.Name = pi.Name;
                             return tmpJson;

@@ -104,6 +104,11 @@ namespace Belvetra.LinqJsonStar.Tests
         }
 
         #region FromObject
+        private class Node
+        {
+            public Node Parent { get; set; }
+        }
+
         [Fact]
         public void FromObjectBuildsATree()
         {
@@ -120,6 +125,9 @@ namespace Belvetra.LinqJsonStar.Tests
             Assert.Equal("{\"n\":3,\"s\":\"q\\\"\",\"b\":false,\"z\":null,"
                 + "\"x\":{\"e\":\"c\"},\"l\":[1,null],\"p\":{\"Id\":7,\"Name\":\"n\"}}", json.ToString());
             Assert.Equal(JsonElementTypes.Null, JsonElement.FromObject(null).ElementType);
+            var node = new Node();
+            node.Parent = node;
+            Assert.Throws<InsufficientExecutionStackException>(() => JsonElement.FromObject(node));
         }
 
         [Fact]
