@@ -24,67 +24,67 @@ namespace Belvetra.LinqJsonStar
         {
             // Value is boxed as double, bool, string or null; a null Value makes every conversion
             // here throw.
-            return ((IConvertible)(dynamic)Value).ToBoolean(provider);
+            return ((IConvertible)Value).ToBoolean(provider);
         }
         byte IConvertible.ToByte(IFormatProvider provider)
         {
-            return ((IConvertible)(dynamic)Value).ToByte(provider);
+            return ((IConvertible)Value).ToByte(provider);
         }
         char IConvertible.ToChar(IFormatProvider provider)
         {
-            return ((IConvertible)(dynamic)Value).ToChar(provider);
+            return ((IConvertible)Value).ToChar(provider);
         }
         DateTime IConvertible.ToDateTime(IFormatProvider provider)
         {
-            return ((IConvertible)(dynamic)Value).ToDateTime(provider);
+            return ((IConvertible)Value).ToDateTime(provider);
         }
         decimal IConvertible.ToDecimal(IFormatProvider provider)
         {
-            return ((IConvertible)(dynamic)Value).ToDecimal(provider);
+            return ((IConvertible)Value).ToDecimal(provider);
         }
         double IConvertible.ToDouble(IFormatProvider provider)
         {
-            return ((IConvertible)(dynamic)Value).ToDouble(provider);
+            return ((IConvertible)Value).ToDouble(provider);
         }
         short IConvertible.ToInt16(IFormatProvider provider)
         {
-            return ((IConvertible)(dynamic)Value).ToInt16(provider);
+            return ((IConvertible)Value).ToInt16(provider);
         }
         int IConvertible.ToInt32(IFormatProvider provider)
         {
-            return ((IConvertible)(dynamic)Value).ToInt32(provider);
+            return ((IConvertible)Value).ToInt32(provider);
         }
         long IConvertible.ToInt64(IFormatProvider provider)
         {
-            return ((IConvertible)(dynamic)Value).ToInt64(provider);
+            return ((IConvertible)Value).ToInt64(provider);
         }
         sbyte IConvertible.ToSByte(IFormatProvider provider)
         {
-            return ((IConvertible)(dynamic)Value).ToSByte(provider);
+            return ((IConvertible)Value).ToSByte(provider);
         }
         float IConvertible.ToSingle(IFormatProvider provider)
         {
-            return ((IConvertible)(dynamic)Value).ToSingle(provider);
+            return ((IConvertible)Value).ToSingle(provider);
         }
         string IConvertible.ToString(IFormatProvider provider)
         {
-            return ((IConvertible)(dynamic)Value).ToString(provider);
+            return ((IConvertible)Value).ToString(provider);
         }
         object IConvertible.ToType(Type conversionType, IFormatProvider provider)
         {
-            return ((IConvertible)(dynamic)Value).ToType(conversionType, provider);
+            return ((IConvertible)Value).ToType(conversionType, provider);
         }
         ushort IConvertible.ToUInt16(IFormatProvider provider)
         {
-            return ((IConvertible)(dynamic)Value).ToUInt16(provider);
+            return ((IConvertible)Value).ToUInt16(provider);
         }
         uint IConvertible.ToUInt32(IFormatProvider provider)
         {
-            return ((IConvertible)(dynamic)Value).ToUInt32(provider);
+            return ((IConvertible)Value).ToUInt32(provider);
         }
         ulong IConvertible.ToUInt64(IFormatProvider provider)
         {
-            return ((IConvertible)(dynamic)Value).ToUInt64(provider);
+            return ((IConvertible)Value).ToUInt64(provider);
         }
         public override void SetValue(int index, object value)
         {
