@@ -40,8 +40,8 @@ namespace Belvetra.LinqJsonStar
         {
             int c = this._base.Read();
             // A CR sets cr so the next character starts a new line; for CR LF the LF is that next
-            // character and also matches c == 10, so the pair counts as one line break.
-            if (this.cr || c == 10)
+            // character and also matches c == '\n', so the pair counts as one line break.
+            if (this.cr || c == '\n')
             {
                 cr = false;
                 this.LineNumber = this.LineNumber + 1;
@@ -49,7 +49,7 @@ namespace Belvetra.LinqJsonStar
                 // line to column 1.
                 this.ColumnNumber = 0;
             }
-            if (c == 13) cr = true;
+            if (c == '\r') cr = true;
             this.ColumnNumber = this.ColumnNumber + 1;
             return c;
         }
