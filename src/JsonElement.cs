@@ -58,12 +58,12 @@ namespace Belvetra.LinqJsonStar
             bool escaped;
             StringBuilder tmp;
             string numStr;
-            char[] charArr;
-            string tmpStr;
-            char[] charArr2;
-            string verStr;
+            char[] nullChars;
+            string nullStr;
+            char[] trueChars;
+            string trueStr;
             string boolStr;
-            char[] charArr3;
+            char[] falseChars;
             JsonObject obj;
             int i;
             JsonArray arr;
@@ -119,30 +119,30 @@ namespace Belvetra.LinqJsonStar
                 #endregion
                 #region case 'n'
                 case 'n':
-                    charArr = new char[4];
-                    charArr[0] = (char)code;
+                    nullChars = new char[4];
+                    nullChars[0] = (char)code;
                     // Read may return fewer than 3 characters at end of input; the unfilled slots
                     // stay '\0', so the comparison below fails instead of reading past the end.
-                    source.Read(charArr, 1, 3);
-                    tmpStr = new string(charArr);
-                    if (tmpStr != "null") throw new FormatException(Resources.err_NotJson);
-                    return new JsonValue { ElementType = JsonElementTypes.Null, Value = null, RawJson = tmpStr };
+                    source.Read(nullChars, 1, 3);
+                    nullStr = new string(nullChars);
+                    if (nullStr != "null") throw new FormatException(Resources.err_NotJson);
+                    return new JsonValue { ElementType = JsonElementTypes.Null, Value = null, RawJson = nullStr };
                 #endregion
                 #region case 't'
                 case 't':
-                    charArr2 = new char[4];
-                    charArr2[0] = (char)code;
-                    source.Read(charArr2, 1, 3);
-                    verStr = new string(charArr2);
-                    if (verStr != "true") throw new FormatException(Resources.err_NotJson);
-                    return new JsonValue { ElementType = JsonElementTypes.Boolean, Value = true, RawJson = verStr };
+                    trueChars = new char[4];
+                    trueChars[0] = (char)code;
+                    source.Read(trueChars, 1, 3);
+                    trueStr = new string(trueChars);
+                    if (trueStr != "true") throw new FormatException(Resources.err_NotJson);
+                    return new JsonValue { ElementType = JsonElementTypes.Boolean, Value = true, RawJson = trueStr };
                 #endregion
                 #region case 'f'
                 case 'f':
-                    charArr3 = new char[5];
-                    charArr3[0] = (char)code;
-                    source.Read(charArr3, 1, 4);
-                    boolStr = new string(charArr3);
+                    falseChars = new char[5];
+                    falseChars[0] = (char)code;
+                    source.Read(falseChars, 1, 4);
+                    boolStr = new string(falseChars);
                     if (boolStr != "false") throw new FormatException(Resources.err_NotJson);
                     return new JsonValue { ElementType = JsonElementTypes.Boolean, Value = false, RawJson = boolStr };
                 #endregion
